@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DataStorage.Schema;
 using Microsoft.Extensions.Logging;
 using Pegasus.Common.Contracts.BaseDefinitions;
 using Pegasus.Common.Contracts.DataEngine;
