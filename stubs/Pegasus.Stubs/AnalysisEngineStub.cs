@@ -106,11 +106,12 @@ namespace Pegasus.Stubs
             var method = message.ChemometricMethod;
             var a = Spectrum(message.MeasurementTO);
             var wavelength = method.AnalyticalWavelengthChecked ? method.AnalyticalWavelength : a.Aggregate((x, y) => y.Value > x.Value ? y : x).Key;
+            var results = Absorbances(a, wavelength);
             return _bus.Publish<IChemometricQuantificationResultsEvent>(new
             {
                 message.CorrelationId,
-                QuantResults = Absorbances(a, wavelength),
-                SpectrumResultsInString = a.SerializeToString(),
+                QuantResults = results,
+                SpectrumResultsInString = results.SerializeToString(),
                 MethodParametersInfo = method
             });
         }
