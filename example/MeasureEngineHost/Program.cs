@@ -11,7 +11,7 @@ using Pegasus.Common.MessagingInterfaces;
 using Pegasus.Stubs;
 
 var bus = new InMemoryBus();
-EngineHost.StartMeasureEngine(bus);
+var module = EngineHost.StartMeasureEngine(bus);
 bus.Connect("instrument-engine", new InstrumentEngineStub(bus));
 bus.Connect("analysis-engine", new AnalysisEngineStub(bus));
 bus.Connect("data-engine", new DataEngineStub(bus));
@@ -25,7 +25,8 @@ while ((line = Console.ReadLine()) != null)
     if (string.IsNullOrWhiteSpace(line)) continue;
     try
     {
-        var values = JsonDocument.Parse(line).RootElement;
+        using var json = JsonDocument.Parse(line);
+        var values = json.RootElement;
         var name = values.GetProperty("Command").GetString();
         var type = typeof(IMessage).Assembly.GetTypes().Single(t => t.IsInterface && t.Name == name);
         publish.MakeGenericMethod(type).Invoke(bus, new object[] { values });
@@ -36,3 +37,5 @@ while ((line = Console.ReadLine()) != null)
         Console.WriteLine($"cannot publish this line: {e.GetBaseException().Message}");
     }
 }
+
+module.Stop();

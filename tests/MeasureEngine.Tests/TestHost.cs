@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using MeasureEngineHost;
 using Pegasus.Common.Contracts.BaseDefinitions;
 using Pegasus.Common.Contracts.Instrument.TransferObjects;
@@ -103,10 +104,10 @@ namespace MeasureEngine.Tests
     {
         public List<T> Messages { get; } = new List<T>();
 
-        public System.Threading.Tasks.Task Handle(T message)
+        public Task Handle(T message)
         {
             Messages.Add(message);
-            return System.Threading.Tasks.Task.CompletedTask;
+            return Task.CompletedTask;
         }
     }
 }

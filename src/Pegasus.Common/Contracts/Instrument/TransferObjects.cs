@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace Pegasus.Common.Contracts.Instrument.TransferObjects
 {
     /// <summary>
-    /// The states of an instrument workflow. Success, Failure, InProgress and Created are the older names
-    /// of Completed, Failed, Running and Started.
+    /// The states of an instrument workflow. Success, Failure, InProgress and Created are other names
+    /// of Completed, Failed, Running and Started: the controllers read one state under either name.
     /// </summary>
     public enum WorkflowState
     {
