@@ -93,7 +93,7 @@ namespace MeasureEngine.Tests
             Assert.Equal(("200", "400", "10000"), (auto["StartWavelength"], auto["StopWavelength"], auto["Pathlength"]));
 
             var analytical = Settings(false, true, 300);
-            Assert.Equal(("OptimizeByRange", "300"), (analytical["PathlengthOption"], analytical["DiffThresholdLocation"]));
+            Assert.Equal(("OptimzeBySingleLocation", "300"), (analytical["PathlengthOption"], analytical["DiffThresholdLocation"]));
 
             Assert.Equal("FixedDifferential", Settings(false, true, 0)["PathlengthOption"]);
         }

@@ -54,7 +54,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine
             }
             else if( analyticalWavelengthChecked && analyticalWavelength > 0 )
             {
-                configDict.Add( "PathlengthOption", PathlengthOptions.OptimizeByRange.ToString() );
+                configDict.Add( "PathlengthOption", PathlengthOptions.OptimzeBySingleLocation.ToString() );
                 configDict.Add( "DiffThresholdLocation", analyticalWavelength.ToString() );
             }
             else
@@ -270,7 +270,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine
             ApplicationSettings.ApplicationType appType = ApplicationSettings.GetTypeFromString( "ProteinA280" );
 
             configDict.Add( "PipelineName", "basicscan" );
-            configDict.Add( "ApplicationName", "NucleicAcid" );
+            configDict.Add( "ApplicationName", "ProteinA280" );
 
             Range roi = ApplicationSettings.RegionOfInterest[appType];
 
@@ -318,7 +318,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine
             ApplicationSettings.ApplicationType appType = ApplicationSettings.GetTypeFromString( "ProteinA205" );
 
             configDict.Add( "PipelineName", "basicscan" );
-            configDict.Add( "ApplicationName", "NucleicAcid" );
+            configDict.Add( "ApplicationName", "ProteinA205" );
 
             Range roi = ApplicationSettings.RegionOfInterest[appType];
 
