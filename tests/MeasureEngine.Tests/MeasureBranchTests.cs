@@ -43,6 +43,19 @@ namespace MeasureEngine.Tests
         }
 
         [Fact]
+        public void DataEngineRefusingTheMeasurementEndsInError()
+        {
+            var host = new TestHost(data: false);
+            host.Bus.Connect("data-engine", new Recorder<IMeasurementSavingRequestCommand>(request =>
+                host.Bus.Publish<IMeasurementSavingResultsEvent>(new { request.CorrelationId, IsSaved = false })));
+
+            var progress = Progress(host.Send<INucleicAcidBlankMeasureCommand>(new { SearchableAppName = "dsDNA", BeamPath = "Pedestal" }));
+
+            Assert.Equal(("PcModeBlank", WorkflowState.Error), (progress.WorkflowName, progress.State));
+            Assert.StartsWith("Measurement data could not be saved.", progress.ReasonForFailure);
+        }
+
+        [Fact]
         public void ColorimetricsStandardsOfAnExistingExperimentGoToAnalysisBeforeQuantification()
         {
             var messages = new Recorder<IMessage>();

@@ -98,15 +98,23 @@ namespace MeasureEngine.Tests
     }
 
     /// <summary>
-    /// Keeps the messages of type T that cross the bus.
+    /// Keeps the messages of type T that cross the bus, and answers each as the test asks.
     /// </summary>
     public class Recorder<T> : IHandle<T>
     {
+        private readonly Action<T> _answer;
+
+        public Recorder(Action<T> answer = null)
+        {
+            _answer = answer;
+        }
+
         public List<T> Messages { get; } = new List<T>();
 
         public Task Handle(T message)
         {
             Messages.Add(message);
+            _answer?.Invoke(message);
             return Task.CompletedTask;
         }
     }

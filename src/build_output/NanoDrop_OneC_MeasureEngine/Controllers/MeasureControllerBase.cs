@@ -135,6 +135,13 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 		        StopCheckingTimer();
 
                 IsResultsSaved = dataSaveMessage.IsSaved;
+                if (!IsResultsSaved)
+                {
+                    CurrentProgress.State = WorkflowState.Error;
+                    CurrentProgress.ReasonForFailure = "Measurement data could not be saved. Please check and make sure the Data Server is still running.";
+                    SendBackMeasurementProgressEvent();
+                    return;
+                }
                 SendBackCompleteResultsIfAllReady();
                 return;
 		    }
@@ -334,11 +341,6 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 		/// <param name="workflowRequestTO">The workflow request to.</param>
 		protected void SendWorkflowRequest(WorkflowRequestTO workflowRequestTO)
 		{
-			Publisher?.Publish<NanoDropQC.Common.Contracts.InstrumentEngine.IWorkflowRequestCommand>(new NanoDropQC.Common.Contracts.InstrumentEngine.WorkflowRequestCommand {
-				CorrelationId = CurrentCommand.CorrelationId,
-				WorkflowRequest = workflowRequestTO
-			});
-
 			if (workflowRequestTO.WorkflowName.Equals("PcModeMeasureSample"))
 			{
 				_isReceivedSampleMeasurementTo = false;
@@ -346,6 +348,11 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 			}
 			if (workflowRequestTO.WorkflowName.Equals("PcModeBlank"))
 				_isReceivedBlankCompleted = false;
+
+			Publisher?.Publish<NanoDropQC.Common.Contracts.InstrumentEngine.IWorkflowRequestCommand>(new NanoDropQC.Common.Contracts.InstrumentEngine.WorkflowRequestCommand {
+				CorrelationId = CurrentCommand.CorrelationId,
+				WorkflowRequest = workflowRequestTO
+			});
 		}
         #endregion
 
