@@ -22,8 +22,10 @@ namespace MeasureEngine.Tests
         [InlineData("OtherProteinEmw", "43.8", "66.4", "6.60")]
         [InlineData("OtherProteinEmw", "43.8", "n/a", "10.0")]
         [InlineData("OtherProteinE1", "43.8", "66.4", "12.5")]
-        public void ProteinExtinctionCoefficientFollowsTheSampleType(string sampleType, string e1000, string mw, string extCoef)
+        [InlineData("OtherProteinEmw", "43.8", "66.4", "6.60", "de-DE")]
+        public void ProteinExtinctionCoefficientFollowsTheSampleType(string sampleType, string e1000, string mw, string extCoef, string culture = null)
         {
+            if (culture != null) _host.UseCulture(culture);
             _host.Send<IProteinA280BlankMeasureCommand>(new { SearchableAppName = "ProteinA280", SampleType = sampleType, BeamPath = "Pedestal" });
             var a280 = _host.AssertSampleSaved(_host.Send<IProteinA280SampleMeasureCommand>(new
             {

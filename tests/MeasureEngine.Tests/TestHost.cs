@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -34,6 +35,16 @@ namespace MeasureEngine.Tests
         public Client Client { get; } = new Client();
 
         public DataEngineStub Data { get; }
+
+        /// <summary>
+        /// Runs the engine's message handling, on the bus's dispatch thread, in the named culture.
+        /// </summary>
+        public void UseCulture(string name)
+        {
+            Bus.Connect("culture", new Recorder<CultureInfo>(culture => CultureInfo.CurrentCulture = culture));
+            Bus.Publish(CultureInfo.GetCultureInfo(name));
+            Assert.True(Bus.WaitUntilIdle(TimeSpan.FromSeconds(10)));
+        }
 
         public IMessage Send<T>(object command) where T : class
         {

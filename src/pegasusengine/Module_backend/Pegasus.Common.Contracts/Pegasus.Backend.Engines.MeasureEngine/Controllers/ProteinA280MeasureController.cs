@@ -123,9 +123,9 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
                 case "OtherProteinEmw":
                     try
                     {
-                        var E1000 = double.Parse(settings.E1000);
-                        var MW = double.Parse(settings.MW);
-                        settings.ExtCoef = (E1000 * 10.0 / MW).ToString("F2");
+                        var E1000 = double.Parse(settings.E1000, CultureInfo.InvariantCulture);
+                        var MW = double.Parse(settings.MW, CultureInfo.InvariantCulture);
+                        settings.ExtCoef = (E1000 * 10.0 / MW).ToString("F2", CultureInfo.InvariantCulture);
                     }
                     catch
                     {
