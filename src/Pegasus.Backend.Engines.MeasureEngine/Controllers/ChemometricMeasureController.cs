@@ -110,7 +110,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 
             Publisher.Publish<IChemometricQuantificationRequestCommand>(request);
 
-            StartCheckingTimer(10);
+            StartCheckingTimer(QuantifyingDueTime);
         }
 
         protected override bool IsReadyToSendDataSavingRequest()

@@ -213,7 +213,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 
             Publisher?.Publish<IColorimetricsInitialStandardsRequestCommand>(CurrentRequest);
 
-            StartCheckingTimer(10);
+            StartCheckingTimer(QuantifyingDueTime);
 
         }
 
@@ -232,7 +232,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 
             Publisher.Publish<IColorimetricsQuantificationRequestCommand>(CurrentRequest);
 
-            StartCheckingTimer(10);
+            StartCheckingTimer(QuantifyingDueTime);
         }
 
         protected override bool IsReadyToSendDataSavingRequest()

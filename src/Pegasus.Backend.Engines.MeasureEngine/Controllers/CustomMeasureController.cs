@@ -127,7 +127,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
                 CustomMethod = sampleCommand.CustomMethodSettings
             };
             Publisher.Publish((ICustomMethodQuantificationRequestCommand)CurrentRequest);
-            StartCheckingTimer(10);
+            StartCheckingTimer(QuantifyingDueTime);
         }
 
 

@@ -332,7 +332,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 		    CurrentRequest = msg;
 
             Publisher?.Publish<IMeasurementSavingRequestCommand>(msg);
-		    StartCheckingTimer(8);
+		    StartCheckingTimer(DataSavingDueTime);
 		}
 
 		/// <summary>

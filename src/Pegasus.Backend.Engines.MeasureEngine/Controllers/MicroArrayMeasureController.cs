@@ -159,7 +159,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 	        CurrentRequest = req;
 
             Publisher.Publish<IMicroArrayQuantificationRequestCommand>((object)CurrentRequest);
-            StartCheckingTimer(10);
+            StartCheckingTimer(QuantifyingDueTime);
 	    }
         #endregion
 

@@ -162,7 +162,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
             CurrentRequest = request;
             Publisher.Publish<INucleicAcidQuantificationRequestCommand>(CurrentRequest);
 
-            StartCheckingTimer(10);
+            StartCheckingTimer(QuantifyingDueTime);
         }
 
         protected override bool IsReadyToSendDataSavingRequest()

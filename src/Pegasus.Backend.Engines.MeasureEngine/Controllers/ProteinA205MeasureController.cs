@@ -159,7 +159,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
             CurrentRequest = request;
             Publisher.Publish<IProteinA205QuantificationRequestCommand>(CurrentRequest);
 
-            StartCheckingTimer(10);
+            StartCheckingTimer(QuantifyingDueTime);
         }
 
         protected override bool IsReadyToSendDataSavingRequest()
