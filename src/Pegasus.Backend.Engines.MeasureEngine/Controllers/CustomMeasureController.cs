@@ -171,7 +171,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
                 var valueDic = CurrentMeasurement.Blob.DeserializeDictionaryFromBytes();
 
                 //get the quant results and add it to the measurement blob
-                var quantResult = ((Dictionary<string, object>)message.QuantResults).SerializeToString();
+                var quantResult = message.QuantResults.SerializeToString();
                 valueDic["AnalysisResult"] = quantResult;
 
                 //get the WorkflowArgs, a dictionary within measurement blob dictionary

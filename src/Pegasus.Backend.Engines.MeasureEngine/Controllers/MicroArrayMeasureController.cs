@@ -158,7 +158,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 
 	        CurrentRequest = req;
 
-            Publisher.Publish<IMicroArrayQuantificationRequestCommand>((object)CurrentRequest);
+            Publisher.Publish<IMicroArrayQuantificationRequestCommand>(CurrentRequest);
             StartCheckingTimer(QuantifyingDueTime);
 	    }
         #endregion
@@ -204,7 +204,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 	            case "PcModeBlank":
 	                Logger.LogInformation("Send sample measure results to Analysis Engine for deconvolution. ");
 	                // Broadcast results
-	                Publisher?.Publish<IMicroArrayIdentificationRequestCommand>((object)new MicroArrayIdentificationRequestCommand
+	                Publisher?.Publish<IMicroArrayIdentificationRequestCommand>(new MicroArrayIdentificationRequestCommand
 	                {
 	                    CorrelationId = CurrentCommand.CorrelationId,
 	                    WorkflowProgress = CurrentProgress,

@@ -32,14 +32,12 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
          base.Start(command);
 
          // what work order is being requested?
-         if (command is IBlankMeasurementCommand)
+         if (command is IBlankMeasurementCommand blankCommand)
          {
-            IBlankMeasurementCommand blankCommand = command as IBlankMeasurementCommand;
             StartBlankMeasure(blankCommand);
          }
-         else if (command is ISampleMeasurementCommand)
+         else if (command is ISampleMeasurementCommand sampleCommand)
          {
-            ISampleMeasurementCommand sampleCommand = command as ISampleMeasurementCommand;
             StartSampleMeasure(sampleCommand);
          }
       }
