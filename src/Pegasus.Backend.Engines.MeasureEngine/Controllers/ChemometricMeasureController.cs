@@ -131,13 +131,13 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 
             try
             {
-                if (message is IChemometricQuantificationResultsEvent raEvent)
+                if (message is IChemometricQuantificationResultsEvent quantResultsEvent)
                 {
                     StopCheckingTimer();
 
-                    CurrentQuantResults = raEvent.QuantResults;
+                    CurrentQuantResults = quantResultsEvent.QuantResults;
 
-                    HandleQuantificationResults(raEvent);
+                    HandleQuantificationResults(quantResultsEvent);
 
                     SendMeasurementDataSavingRequestIfReady();
                 }
@@ -154,19 +154,19 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
             {
                 Logger.LogInformation("Handle and extract Chemometric quantification results from Analysis Server.");
 
-                var millidoc1 = CurrentMeasurement.Blob.DeserializeDictionaryFromBytes();
+                var measurementDictionary = CurrentMeasurement.Blob.DeserializeDictionaryFromBytes();
 
-                millidoc1["quant"] = message.SpectrumResultsInString;
+                measurementDictionary["quant"] = message.SpectrumResultsInString;
 
                 var dictWorkFlowArgs = new Dictionary<string, string>();
-                if (millidoc1.TryGetValue("WorkflowArgs", out var workflowArgstring))
+                if (measurementDictionary.TryGetValue("WorkflowArgs", out var workflowArgstring))
                 {
                     dictWorkFlowArgs = String.IsNullOrEmpty(workflowArgstring?.ToString()) ?
                         dictWorkFlowArgs : workflowArgstring.ToString().DeserializeFromString<Dictionary<string, string>>();
                 }
                 else
                 {
-                    millidoc1.Add("WorkflowArgs", "");
+                    measurementDictionary.Add("WorkflowArgs", "");
                 }
 
                 var dictMethodParams = new Dictionary<string, object>();
@@ -182,9 +182,9 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
                 dictMethodParams["ChemometricMethod_Params"] = methodParametersInfo;
                 methodParams = dictMethodParams.SerializeToString();
                 dictWorkFlowArgs["MethodParams"] = methodParams ?? "";
-                millidoc1["WorkflowArgs"] = dictWorkFlowArgs.SerializeToString() ?? "";
+                measurementDictionary["WorkflowArgs"] = dictWorkFlowArgs.SerializeToString() ?? "";
 
-                CurrentMeasurement.Blob = millidoc1.SerializeToBytes();
+                CurrentMeasurement.Blob = measurementDictionary.SerializeToBytes();
 
                 Logger.LogInformation($"Finish extracting Chemometric quantification results from Analysis Server.");
             }

@@ -265,13 +265,13 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
 
             try
             {
-                if (message is IColorimetricsQuantificationResultsEvent raEvent)
+                if (message is IColorimetricsQuantificationResultsEvent quantResultsEvent)
                 {
                     StopCheckingTimer();
 
-                    CurrentQuantResults = raEvent.QuantResults;
+                    CurrentQuantResults = quantResultsEvent.QuantResults;
 
-                    HandleQuantificationResults(raEvent);
+                    HandleQuantificationResults(quantResultsEvent);
 
                     SendMeasurementDataSavingRequestIfReady();
                 }
@@ -308,13 +308,13 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
         {
             Logger.LogInformation("Handle and extract colorimetrics protein quantification results from Analysis Server.");
 
-            var millidoc1 = CurrentMeasurement.Blob.DeserializeDictionaryFromBytes();
+            var measurementDictionary = CurrentMeasurement.Blob.DeserializeDictionaryFromBytes();
 
             var colorimetricsProteinResults = message.QuantResults?.SerializeToString();
 
-            millidoc1["quant"] = colorimetricsProteinResults;
+            measurementDictionary["quant"] = colorimetricsProteinResults;
 
-            CurrentMeasurement.Blob = millidoc1.SerializeToBytes();
+            CurrentMeasurement.Blob = measurementDictionary.SerializeToBytes();
 
             Logger.LogInformation($"Finish extracting  colorimetrics protein quantification results from Analysis Server.");
         }

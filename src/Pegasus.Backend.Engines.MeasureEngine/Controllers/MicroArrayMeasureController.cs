@@ -253,34 +253,34 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
             Logger.LogInformation(@"Handle and extract MicroArray quantification results from Analysis Server.");
 
             // DataStore the results into blob
-            var argsDictionary = CurrentMeasurement.Blob.DeserializeDictionaryFromBytes();
+            var measurementDictionary = CurrentMeasurement.Blob.DeserializeDictionaryFromBytes();
 
             var serializedQuantResults = message.QuantResults.SerializeToString();
-            argsDictionary["quant"] = serializedQuantResults;
+            measurementDictionary["quant"] = serializedQuantResults;
 
             // handle dye names
-            var quantDictWhichWPF = new Dictionary<string, string>();
+            var workflowArgsDictionary = new Dictionary<string, string>();
 
-            if (argsDictionary.TryGetValue("WorkflowArgs", out var workflowArgsByte))
+            if (measurementDictionary.TryGetValue("WorkflowArgs", out var workflowArgsByte))
             {
-                quantDictWhichWPF = string.IsNullOrEmpty(workflowArgsByte?.ToString()) ? quantDictWhichWPF : workflowArgsByte.ToString().DeserializeFromString<Dictionary<string, string>>();
+                workflowArgsDictionary = string.IsNullOrEmpty(workflowArgsByte?.ToString()) ? workflowArgsDictionary : workflowArgsByte.ToString().DeserializeFromString<Dictionary<string, string>>();
             }
             else
             {
-                argsDictionary.Add("WorkflowArgs", "");
+                measurementDictionary.Add("WorkflowArgs", "");
             }
 
             var serializedDye1 = message.Dye1?.SerializeToString() ?? string.Empty;
-            if (quantDictWhichWPF.ContainsKey("dye1")) quantDictWhichWPF["dye1"] = serializedDye1; else quantDictWhichWPF.Add("dye1", serializedDye1);
-            if (argsDictionary.ContainsKey("dye1")) argsDictionary["dye1"] = serializedDye1; else argsDictionary.Add("dye1", serializedDye1);
+            if (workflowArgsDictionary.ContainsKey("dye1")) workflowArgsDictionary["dye1"] = serializedDye1; else workflowArgsDictionary.Add("dye1", serializedDye1);
+            if (measurementDictionary.ContainsKey("dye1")) measurementDictionary["dye1"] = serializedDye1; else measurementDictionary.Add("dye1", serializedDye1);
 
             var serializedDye2 = message.Dye2?.SerializeToString() ?? string.Empty;
-            if (quantDictWhichWPF.ContainsKey("dye2")) quantDictWhichWPF["dye2"] = serializedDye2; else quantDictWhichWPF.Add("dye2", serializedDye2);
-            if (argsDictionary.ContainsKey("dye2")) argsDictionary["dye2"] = serializedDye2; else argsDictionary.Add("dye2", serializedDye2);
+            if (workflowArgsDictionary.ContainsKey("dye2")) workflowArgsDictionary["dye2"] = serializedDye2; else workflowArgsDictionary.Add("dye2", serializedDye2);
+            if (measurementDictionary.ContainsKey("dye2")) measurementDictionary["dye2"] = serializedDye2; else measurementDictionary.Add("dye2", serializedDye2);
 
-            argsDictionary["WorkflowArgs"] = quantDictWhichWPF.SerializeToString() ?? "";
+            measurementDictionary["WorkflowArgs"] = workflowArgsDictionary.SerializeToString() ?? "";
 
-            CurrentMeasurement.Blob = argsDictionary.SerializeToBytes();
+            CurrentMeasurement.Blob = measurementDictionary.SerializeToBytes();
 
             Logger.LogInformation(@"Finish extracting MicroArray quantification results from Analysis Server.");
         }

@@ -85,17 +85,17 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
                 MeasureSettingsConfig.GetSerializedProteinA205Settings(sampleCommand.ProteinA205AcidSettings);
             var jsonString = TypeSerializer.SerializeToString(serializedMeasurementSettings);
 
-            var sampleType = sampleCommand.ProteinA205AcidSettings.SearchableAppName;
-            var searchableAppName = sampleCommand.ProteinA205AcidSettings.SampleType;
-            SearchableAppName = sampleType;
+            var searchableAppName = sampleCommand.ProteinA205AcidSettings.SearchableAppName;
+            var sampleType = sampleCommand.ProteinA205AcidSettings.SampleType;
+            SearchableAppName = searchableAppName;
             var workflowRequest = new WorkflowRequestTO
             {
                 WorkflowName = "PcModeMeasureSample",
                 InputArgs = new Dictionary<string, string>
                 {
                     {"applicationtype", "ProteinA205"},
-                    {"sampletype", searchableAppName},
-                    {"searchableappname", sampleType},
+                    {"sampletype", sampleType},
+                    {"searchableappname", searchableAppName},
                     {"samplename", sampleCommand.SampleName},
                     {"measurementsettings", jsonString},
                     {"beampath", serializedMeasurementSettings["Beampath"]},
