@@ -18,7 +18,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
     /// <seealso cref="T:Pegasus.Backend.Engines.MeasureEngine.Controllers.MeasureControllerBase" />
     public class CustomMeasureController : MeasureControllerBase
     {
-        public new const string Name = "CustomMeasureController";
+        public const string Name = "CustomMeasureController";
 
         public CustomMeasureController(IPublishEndpoint publisher) : base(publisher)
         {

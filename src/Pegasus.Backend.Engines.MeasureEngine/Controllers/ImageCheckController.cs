@@ -16,7 +16,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
     /// <seealso cref="T:Pegasus.Backend.Engines.MeasureEngine.Controllers.MeasureControllerBase" />
     public class ImageCheckController : DiagnosticsControllerBase
     {
-        public new const string Name = "ImageCheckController";
+        public const string Name = "ImageCheckController";
 
         public ImageCheckController(IPublishEndpoint publisher) : base(publisher)
         {

@@ -15,7 +15,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
     /// <seealso cref="T:Pegasus.Backend.Engines.MeasureEngine.Controllers.MeasureControllerBase" />
     public class InstrumentInitController : MeasureControllerBase
     {
-        public new const string Name = "InstrumentInitController";
+        public const string Name = "InstrumentInitController";
 
         public InstrumentInitController(IPublishEndpoint publisher)
             : base(publisher)

@@ -16,7 +16,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
     /// <seealso cref="T:Pegasus.Backend.Engines.MeasureEngine.Controllers.MeasureControllerBase" />
     public class IntensityCheckController : DiagnosticsControllerBase
     {
-        public new const string Name = "IntensityCheckController";
+        public const string Name = "IntensityCheckController";
 
         public IntensityCheckController(IPublishEndpoint publisher)
             : base(publisher)

@@ -30,7 +30,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
         /// <summary>
         /// Name of the controller
         /// </summary>
-        public new const string Name = nameof(NucleicAcidMeasureController);
+        public const string Name = nameof(NucleicAcidMeasureController);
 
         #endregion
 

@@ -25,7 +25,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
         /// <summary>
         /// Name
         /// </summary>
-        public new const string Name = nameof(PerformanceVerificationController);
+        public const string Name = nameof(PerformanceVerificationController);
 
         #endregion
 

@@ -29,7 +29,7 @@ namespace Pegasus.Backend.Engines.MeasureEngine.Controllers
         /// <summary>
         /// Name of the controller
         /// </summary>
-        public new const string Name = nameof(ProteinA205MeasureController);
+        public const string Name = nameof(ProteinA205MeasureController);
 
         #endregion
 
